@@ -57,6 +57,10 @@ namespace Landmark
                 e.GraphicsDeviceInformation.PresentationParameters.BackBufferHeight = 720;
             else
                 e.GraphicsDeviceInformation.PresentationParameters.BackBufferHeight = mode.Height;
+            // Multi-sampling asks for the most samples the device offers (32), which fails on
+            // some drivers; 4 is enough for the tile edges.
+            if (e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount > 4)
+                e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 4;
         }
 
         Vector2 position = new Vector2();
@@ -877,8 +881,8 @@ namespace Landmark
             int gameObjectCount = 0;
             GraphicsDevice device = graphics.GraphicsDevice;
             device.Clear(Color.CornflowerBlue);
-            // SaveState makes End restore the device states that the 3D model drawing depends on.
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
+            // SpriteBatch leaves depth testing off; play turns it back on before the 3D models.
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
             switch (stateManager.state)
             {
                 //the loading screen
@@ -914,6 +918,8 @@ namespace Landmark
                     spriteBatch.Draw(gameScreen, screenPosition, Color.White);
                     // The sprite batch must be ended before the 3D models are drawn.
                     spriteBatch.End();
+                    device.DepthStencilState = DepthStencilState.Default;
+                    device.DepthStencilState = DepthStencilState.Default;
                     // Uses the same 12 or 18 split as LoadContent, so the loop stays within
                     // gamepieces.
                     if (options.difficulty == 0 || options.difficulty == 1)
@@ -928,7 +934,7 @@ namespace Landmark
                     }
                     //re-enable spriteBatch for the cursor texture
 
-                    spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.SaveState);
+                    spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);
                     // Drawn after the tiles so the cursor stays on top, centred on Position.
                     spriteBatch.Draw(cursorTexture, Position, null, Color.White,
                                           0.0f, textureCenter, 1.0f, SpriteEffects.None, 0.0f);
@@ -955,7 +961,7 @@ namespace Landmark
         {
             
             
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
             string difficultyText;
             string difficultyDescriptionText;
             switch (options.difficulty)
@@ -1000,7 +1006,7 @@ namespace Landmark
         /// </summary>
         private void DrawGameOverText()
         {
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
             string endText;
             endText = "It only took you " +
                 pickCount + " tries\n" +
@@ -1019,7 +1025,7 @@ namespace Landmark
 
         private void DrawGamePlayText()
         {
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
             string gamePlayText;
             gamePlayText = "# of Tries: " +
                 pickCount + "\n" +
