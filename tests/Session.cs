@@ -29,6 +29,7 @@ namespace Landmark
         static bool inChild = false;
 
         public LandmarkGame game;
+        IntPtr[] pads = new IntPtr[2];
         IntPtr pad;
         SemaphoreSlim updated = new SemaphoreSlim(0);
         SemaphoreSlim resume = new SemaphoreSlim(0);
@@ -72,9 +73,16 @@ namespace Landmark
             {
                 Session session = new Session(game);
                 game.Components.Add(session);
-                session.pad = SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 0));
-                session.Axis(LeftTrigger, short.MinValue);
-                session.Axis(RightTrigger, short.MinValue);
+                for (int i = 0; i < 2; i++)
+                {
+                    session.pads[i] = SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 0));
+                }
+                for (int i = 1; i >= 0; i--)
+                {
+                    session.UsePad(i);
+                    session.Axis(LeftTrigger, short.MinValue);
+                    session.Axis(RightTrigger, short.MinValue);
+                }
                 Thread thread = new Thread(() =>
                 {
                     try
@@ -159,6 +167,14 @@ namespace Landmark
                 Assert.True(i < updates && !Exited, "never: " + what);
                 Step();
             }
+        }
+
+        /// <summary>
+        /// Sends the input that follows from pad 0 (player one) or pad 1 (player two).
+        /// </summary>
+        public void UsePad(int index)
+        {
+            pad = pads[index];
         }
 
         public void Button(int button, bool down)
