@@ -919,7 +919,6 @@ namespace Landmark
                     // The sprite batch must be ended before the 3D models are drawn.
                     spriteBatch.End();
                     device.DepthStencilState = DepthStencilState.Default;
-                    device.DepthStencilState = DepthStencilState.Default;
                     // Uses the same 12 or 18 split as LoadContent, so the loop stays within
                     // gamepieces.
                     if (options.difficulty == 0 || options.difficulty == 1)

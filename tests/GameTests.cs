@@ -14,7 +14,7 @@ namespace Landmark
     /// One test a job, each a scripted game with a virtual pad (see Session), then the rules that
     /// the jobs rest on.
     /// </summary>
-    public partial class GameTests
+    public class GameTests
     {
         // Title, then options on Start's release.
         static void ToOptions(Session s)
