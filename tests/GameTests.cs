@@ -127,14 +127,14 @@ namespace Landmark
                 int[] tiles = s.PairAndOther(0);
                 s.Pick(tiles[0]);
                 Assert.True(s.Tiles[tiles[0]].picked);
+                float rotation = s.Get<float>("rotationY");
                 s.Pick(tiles[2]);
                 Assert.True(s.Tiles[tiles[0]].flipped && s.Tiles[tiles[2]].flipped);
                 Assert.False(s.Tiles[tiles[0]].matched || s.Tiles[tiles[2]].matched);
                 Assert.Equal(1, s.Get<int>("pickCount"));
-                float rotation = s.Get<float>("rotationY");
                 s.Step(90);
                 Assert.True(s.Tiles[tiles[2]].flipped);
-                Assert.Equal(rotation + MathHelper.ToRadians(60), s.Get<float>("rotationY"), 0.05f);
+                Assert.Equal(rotation + MathHelper.ToRadians(60), s.Get<float>("rotationY"), 0.001f);
                 s.Until(() => !s.Tiles[tiles[2]].flipped, "the miss turns back", 20);
                 Assert.False(s.Tiles[tiles[0]].flipped);
 
@@ -288,7 +288,7 @@ namespace Landmark
                 Assert.Equal(18, s.Tiles.Length);
                 float rotation = s.Get<float>("rotationY");
                 s.Step(120);
-                Assert.Equal(rotation + 0.45f * 2, s.Get<float>("rotationY"), 0.05f);
+                Assert.Equal(rotation + 0.45f * 2, s.Get<float>("rotationY"), 0.01f);
             });
         }
     }
