@@ -75,14 +75,11 @@ namespace Landmark
                 game.Components.Add(session);
                 for (int i = 0; i < 2; i++)
                 {
-                    session.pads[i] = SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 0));
-                }
-                for (int i = 1; i >= 0; i--)
-                {
-                    session.UsePad(i);
+                    session.pads[i] = session.pad = SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 0));
                     session.Axis(LeftTrigger, short.MinValue);
                     session.Axis(RightTrigger, short.MinValue);
                 }
+                session.UsePad(0);
                 Thread thread = new Thread(() =>
                 {
                     try
