@@ -14,13 +14,11 @@ namespace Landmark
     [ContentProcessor(DisplayName = "Landmark3DProcessor")]
     public class Landmark3DProcessor : ModelProcessor
     {
-        List<Vector3> vertices = new List<Vector3>();
-
         public override ModelContent Process(NodeContent input, ContentProcessorContext context)
         {
             ModelContent model = base.Process(input, context);
-            vertices.Clear();
-            FindVertices(input);
+            List<Vector3> vertices = new List<Vector3>();
+            FindVertices(input, vertices);
 
             Dictionary<string, object> tag = new Dictionary<string, object>();
             tag.Add("Vertices", vertices.ToArray());
@@ -31,7 +29,7 @@ namespace Landmark
 
         // Walks the node tree and adds every triangle's three positions, moved through the
         // mesh's absolute transform.
-        void FindVertices(NodeContent node)
+        void FindVertices(NodeContent node, List<Vector3> vertices)
         {
             MeshContent mesh = node as MeshContent;
             if (mesh != null)
@@ -47,7 +45,7 @@ namespace Landmark
             }
             foreach (NodeContent child in node.Children)
             {
-                FindVertices(child);
+                FindVertices(child, vertices);
             }
         }
     }
