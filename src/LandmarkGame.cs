@@ -282,7 +282,10 @@ namespace Landmark
            textureCenter = new Vector2(cursorTexture.Width / 2, cursorTexture.Height / 2);
 
             
-            spriteBatch = new SpriteBatch(GraphicsDevice);
+            // LoadContent runs on every update on the options screen, so the sprite batch is made
+            // only once.
+            if (spriteBatch == null)
+                spriteBatch = new SpriteBatch(GraphicsDevice);
             
             pickedA = null;
             pickedB = null;
@@ -329,7 +332,8 @@ namespace Landmark
            }
             
          
-            spriteBatch = new SpriteBatch(graphics.GraphicsDevice);
+            if (spriteBatch == null)
+                spriteBatch = new SpriteBatch(graphics.GraphicsDevice);
             spriteFont = Content.Load<SpriteFont>("Arial 14");
             headerFont = Content.Load<SpriteFont>("ComicSan36");
             

@@ -5,6 +5,7 @@ using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace Landmark
@@ -88,6 +89,9 @@ namespace Landmark
                 ToOptions(s);
                 Options options = s.Get<Options>("options");
                 Assert.Equal(0, options.difficulty);
+                SpriteBatch spriteBatch = s.Get<SpriteBatch>("spriteBatch");
+                s.Step(3);
+                Assert.Same(spriteBatch, s.Get<SpriteBatch>("spriteBatch"));
                 s.Tap(Session.A);
                 Assert.Equal(1, options.difficulty);
                 s.Tap(Session.A);
