@@ -231,7 +231,6 @@ namespace Landmark
             projectionMatrix = Matrix.CreatePerspectiveFieldOfView(
                 MathHelper.ToRadians(45),
                 AspectRatio, 0.01f, 1000.0f);
-            base.Initialize();
             soundEngine = new AudioEngine(@"Content\Sounds\PlaySounds.xgs");
 
             soundBank = new SoundBank(soundEngine, @"Content\Sounds\SoundBank.xsb");
@@ -612,7 +611,6 @@ namespace Landmark
                 position.Y = MathHelper.Clamp(position.Y, viewport.Y, viewport.Y + viewport.Height);
 
 
-                base.Update(gameTime);
            
         }
 

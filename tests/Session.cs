@@ -33,7 +33,6 @@ namespace Landmark
         IntPtr pad;
         SemaphoreSlim updated = new SemaphoreSlim(0);
         SemaphoreSlim resume = new SemaphoreSlim(0);
-        TimeSpan lastUpdate = TimeSpan.MinValue;
         volatile bool scriptDone = false;
         public volatile bool Exited = false;
 
@@ -127,14 +126,12 @@ namespace Landmark
         }
 
         /// <summary>
-        /// Hands control to the script once per game update. In play the game updates its
-        /// components twice per update, so the second call is let through.
+        /// Hands control to the script once per game update.
         /// </summary>
         public override void Update(GameTime gameTime)
         {
-            if (!scriptDone && gameTime.TotalGameTime != lastUpdate)
+            if (!scriptDone)
             {
-                lastUpdate = gameTime.TotalGameTime;
                 updated.Release();
                 resume.Wait();
             }
