@@ -501,7 +501,7 @@ namespace Landmark
                 case 4:
                     // Play time accumulates only in state 4, so pause and the other screens do not
                     // count.
-                    actualTime += gameTime.ElapsedGameTime.Milliseconds;
+                    actualTime += gameTime.ElapsedGameTime.TotalMilliseconds;
                     cursorUpdate(gameTime);
                     //call the adjustHighlights method
                     adjustHighlights();
@@ -1011,7 +1011,7 @@ namespace Landmark
             string endText;
             endText = "It only took you " +
                 pickCount + " tries\n" +
-                "Game Time: " + actualTime / 1000 + " seconds" +
+                "Game Time: " + Math.Round(actualTime) / 1000 + " seconds" +
                 "\nPlay again to improve your time!\n\n";
             if (Guide.IsTrialMode)
             {
@@ -1030,7 +1030,7 @@ namespace Landmark
             string gamePlayText;
             gamePlayText = "# of Tries: " +
                 pickCount + "\n" +
-                "Time: " + actualTime / 1000 + "\"";
+                "Time: " + Math.Round(actualTime) / 1000 + "\"";
             
             Vector2 position = new Vector2(50, 50);
             spriteBatch.DrawString(gameText, gamePlayText, position, Color.White);
