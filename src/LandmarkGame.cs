@@ -1087,13 +1087,13 @@ namespace Landmark
                     effect.LightingEnabled = true;
 
 
-                    // Face-up, unmatched tiles pulse with highlightAmount while it rises and show
-                    // gray while it falls.
+                    // Face-up, unmatched tiles pulse with highlightAmount, read as a colour level out
+                    // of 255, while it rises and show gray while it falls.
                     if (gameobject.flipped == true)
                     {
                         if (highlightUp == true)
                         {
-                            effect.AmbientLightColor = highlightAmount;
+                            effect.AmbientLightColor = highlightAmount / 255;
                         }
                         else
                         {
