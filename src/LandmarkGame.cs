@@ -1415,7 +1415,7 @@ namespace Landmark
             }
             else
             {
-                viewMatrix = Matrix.CreateRotationY(-rotationY) * Matrix.CreateRotationX(MathHelper.ToRadians(CameraDefaultArc))
+                viewMatrix = Matrix.CreateRotationY(-rotationY) * Matrix.CreateRotationX(MathHelper.ToRadians(cameraArc))
                     * cameraPosition;
             }
         }
