@@ -632,6 +632,7 @@ namespace Landmark
             pickedModelID = null;
             // Starts at MaxValue so the first hit always counts as closest.
             float closestIntersection = float.MaxValue;
+            int closest = -1;
 
             // Check the cursor ray against each object.
             for (int i = 0; i < gamepieces.Length; i++)
@@ -664,23 +665,7 @@ namespace Landmark
                         // Store information about this model.
                         closestIntersection = intersection.Value;
                         pickedModelName = ModelFilenames[i];
-                        // A new press of A picks this tile only if it is not already picked,
-                        // matched or face up, and fewer than 2 tiles are face up. The "pick" sound
-                        // plays on every new press over a tile.
-                        if (currentGamePadState.Buttons.A == ButtonState.Pressed)
-                        {
-                            if (prevGamePadState.Buttons.A == ButtonState.Released)
-                            {
-                                soundBank.PlayCue("pick");
-                                if (gamepieces[i].picked == false && gamepieces[i].matched == false && gamepieces[i].flipped == false && numFlipped < 2)
-                                {
-                                    gamepieces[i].picked = true;
-                                    numFlipped++;
-                                }
-
-                            }
-
-                        }
+                        closest = i;
                         pickedModelID = i.ToString();
                         if (pickedModelIDs[0] == "")
                         {
@@ -692,6 +677,23 @@ namespace Landmark
                         }
                     }
                 }
+            }
+            // A new press of A picks the nearest tile only if it is not already picked, matched or
+            // face up, and fewer than 2 tiles are face up. The "pick" sound plays on every new
+            // press over a tile.
+            if (closest >= 0 && currentGamePadState.Buttons.A == ButtonState.Pressed)
+            {
+                if (prevGamePadState.Buttons.A == ButtonState.Released)
+                {
+                    soundBank.PlayCue("pick");
+                    if (gamepieces[closest].picked == false && gamepieces[closest].matched == false && gamepieces[closest].flipped == false && numFlipped < 2)
+                    {
+                        gamepieces[closest].picked = true;
+                        numFlipped++;
+                    }
+
+                }
+
             }
         }
 
