@@ -469,9 +469,9 @@ namespace Landmark
                     for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; ++i)
                     {
 
-                        GamePadState cansTouchThis = GamePad.GetState(i);
+                        GamePadState playerGamePadState = GamePad.GetState(i);
                         //if we have found someone whose Start button is pressed, that's who we're looking for
-                        if (cansTouchThis.Buttons.Start == ButtonState.Pressed)
+                        if (playerGamePadState.Buttons.Start == ButtonState.Pressed)
                         {
                             controllingPlayer = i;
                             break;
