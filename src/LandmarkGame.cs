@@ -103,7 +103,7 @@ namespace Landmark
         private AudioEngine soundEngine;
         private SoundBank soundBank;
         private WaveBank waveBank;
-        private Cue cues;
+        private Cue musicCue;
 
         int pickCount = 0;
         double vibrateTime = 0;
@@ -237,8 +237,8 @@ namespace Landmark
             waveBank = new WaveBank(soundEngine, @"Content\Sounds\WaveBank.xwb");
             // The background music cue. HandleInput asks it for its name to get a fresh cue once
             // it has stopped.
-            cues = soundBank.GetCue("Landmark");
-            cues.Play();
+            musicCue = soundBank.GetCue("Landmark");
+            musicCue.Play();
 
             
             
@@ -1152,20 +1152,20 @@ namespace Landmark
                 {
                     // X toggles the music. If the cue has finished, a new cue with the same name
                     // is fetched, since a stopped cue cannot be played again.
-                    if (cues.IsPaused)
+                    if (musicCue.IsPaused)
                     {
-                        cues.Resume();
+                        musicCue.Resume();
 
                     }
-                    else if (cues.IsPlaying)
+                    else if (musicCue.IsPlaying)
                     {
-                        cues.Pause();
+                        musicCue.Pause();
 
                     }
                     else
                     {
-                        cues = soundBank.GetCue(cues.Name);
-                        cues.Play();
+                        musicCue = soundBank.GetCue(musicCue.Name);
+                        musicCue.Play();
                     }
                 }
             }

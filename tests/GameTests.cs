@@ -40,7 +40,7 @@ namespace Landmark
             Session.Play(nameof(Start_LoadingScreenWithMusicThenTitleAfter250Updates), s =>
             {
                 Assert.Equal(0, s.State);
-                Assert.True(s.Get<Cue>("cues").IsPlaying);
+                Assert.True(s.Get<Cue>("musicCue").IsPlaying);
                 Assert.Equal(new Point(1280, 720), s.game.GraphicsDevice.Viewport.Bounds.Size);
                 s.Step(248);
                 Assert.Equal(0, s.State);
@@ -220,7 +220,7 @@ namespace Landmark
         {
             Session.Play(nameof(Music_XPausesAndResumesTheMusic), s =>
             {
-                Cue music = s.Get<Cue>("cues");
+                Cue music = s.Get<Cue>("musicCue");
                 s.Tap(Session.X);
                 Assert.True(music.IsPaused);
                 s.Tap(Session.X);
