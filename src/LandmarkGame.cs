@@ -204,9 +204,7 @@ namespace Landmark
             // DrawGameObject rebuilds it every frame.
             for (int i = 0; i < modelWorldTransforms.Length; i++)
             {
-                float x = xLine[i];
-                float z = zLine[i];
-                modelWorldTransforms[i] = Matrix.CreateTranslation(new Vector3(x, 0, z));
+                modelWorldTransforms[i] = Matrix.CreateTranslation(new Vector3(xLine[i], 0, zLine[i]));
                 modelRotationMatrix[i] = Matrix.CreateRotationZ(MathHelper.ToRadians(0))
                     * Matrix.CreateRotationY(MathHelper.ToRadians(0)) *
                     Matrix.CreateRotationX(MathHelper.ToRadians(0));
@@ -227,7 +225,7 @@ namespace Landmark
             float AspectRatio;
             // The aspect ratio comes from the actual viewport, because the back buffer can be
             // smaller than 1280x720.
-            AspectRatio = (float)graphics.GraphicsDevice.Viewport.Width / (float)graphics.GraphicsDevice.Viewport.Height;
+            AspectRatio = (float)graphics.GraphicsDevice.Viewport.Width / graphics.GraphicsDevice.Viewport.Height;
             projectionMatrix = Matrix.CreatePerspectiveFieldOfView(
                 MathHelper.ToRadians(45),
                 AspectRatio, 0.01f, 1000.0f);
@@ -256,10 +254,9 @@ namespace Landmark
             for (int i = 0, current; i < array.Length; ) //increment i in side for
             {
                 current = rand.Next(0, array.Length);
-                string toWrite = array[current];
                 if (!used[current])
                 {
-                    final[i++] = toWrite; // i only gets incremented if a space is available
+                    final[i++] = array[current]; // i only gets incremented if a space is available
                     used[current] = true;
                 }
             }
