@@ -306,8 +306,8 @@ namespace Landmark
             }
             else
             {
-                ModelFilenames = new string[18];
-                gamepieces = new GameObject[18];
+                ModelFilenames = new string[Models.Length];
+                gamepieces = new GameObject[Models.Length];
                 // ModelFilenames points at Models itself here. RandomizeArray swaps in a new array
                 // and leaves Models unchanged.
                 ModelFilenames = Models;
@@ -927,7 +927,7 @@ namespace Landmark
                         gameObjectCount = 12;
                     }
                     else
-                        gameObjectCount = 18;
+                        gameObjectCount = Models.Length;
                     for (int i = 0; i < gameObjectCount; i++)
                     {
                         DrawGameObject(gamepieces[i], modelWorldTransforms[i], modelAbsoluteBoneTransforms[i], i);
