@@ -11,8 +11,8 @@ using Xunit;
 namespace Landmark
 {
     /// <summary>
-    /// One test a job, each a scripted game with a virtual pad (see Session), then the rules that
-    /// the jobs rest on.
+    /// One test per feature, each a scripted game with a virtual pad (see Session), then the rules
+    /// that the features rest on.
     /// </summary>
     public class GameTests
     {
