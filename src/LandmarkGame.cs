@@ -328,8 +328,6 @@ namespace Landmark
            }
             
          
-            if (spriteBatch == null)
-                spriteBatch = new SpriteBatch(graphics.GraphicsDevice);
             spriteFont = Content.Load<SpriteFont>("Arial 14");
             headerFont = Content.Load<SpriteFont>("ComicSan36");
             
